@@ -140,3 +140,39 @@ public class InvoiceLineItem
     /// </summary>
     public decimal TotalUsd { get; set; }
 }
+
+/// <summary>
+/// Billing plan details.
+/// </summary>
+public class BillingPlanResponse
+{
+    public string Id { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public decimal PriceUsd { get; set; }
+    public int MaxUsers { get; set; }
+}
+
+/// <summary>
+/// A tenant's subscription.
+/// </summary>
+public class SubscriptionResponse
+{
+    public string TenantId { get; set; } = string.Empty;
+    public string PlanId { get; set; } = string.Empty;
+    public string Status { get; set; } = string.Empty;
+    public DateTime StartedAt { get; set; }
+    public DateTime? CancelledAt { get; set; }
+}
+
+/// <summary>
+/// Invoice details.
+/// </summary>
+public class InvoiceResponse
+{
+    public string Id { get; set; } = string.Empty;
+    public string TenantId { get; set; } = string.Empty;
+    public string Status { get; set; } = string.Empty;
+    public decimal TotalUsd { get; set; }
+    public DateTime IssuedAt { get; set; }
+    public List<InvoiceLineItem> LineItems { get; set; } = new();
+}

@@ -165,3 +165,33 @@ public class MfaRequestStatusResponse
     /// </summary>
     public string? TenantId { get; set; }
 }
+
+/// <summary>
+/// Request to approve a pending MFA request.
+/// </summary>
+public class ApproveMfaRequest
+{
+    /// <summary>
+    /// Gets or sets the request identifier.
+    /// </summary>
+    public string RequestId { get; set; } = string.Empty;
+    /// <summary>
+    /// Gets or sets the identifier of the device that approves.
+    /// </summary>
+    public string? DeviceId { get; set; }
+}
+
+/// <summary>
+/// Request to deny a pending MFA request.
+/// </summary>
+public class DenyMfaRequest
+{
+    /// <summary>
+    /// Gets or sets the request identifier.
+    /// </summary>
+    public string RequestId { get; set; } = string.Empty;
+    /// <summary>
+    /// Gets or sets the reason for the denial.
+    /// </summary>
+    public string? Reason { get; set; }
+}

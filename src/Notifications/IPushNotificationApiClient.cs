@@ -9,7 +9,7 @@ namespace Origin.Client.Notifications;
 /// <summary>
 /// Push notification API client interface
 /// </summary>
-public interface IPushNotificationApiClient
+public partial interface IPushNotificationApiClient
 {
     /// <summary>
     /// Gets push notification configuration

@@ -261,3 +261,21 @@ public class RateLimitDto
     public int RequestsPerMinute { get; set; }
     public int BurstSize { get; set; }
 }
+
+public class CreateTenantRequest
+{
+    public string Name { get; set; } = string.Empty;
+    public string? ContactEmail { get; set; }
+    public string? Domain { get; set; }
+}
+
+public class TenantResponse
+{
+    public string Id { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string? ContactEmail { get; set; }
+    public string? Domain { get; set; }
+    public string Status { get; set; } = string.Empty;
+    public Dictionary<string, object>? Settings { get; set; }
+    public DateTime CreatedAt { get; set; }
+}

@@ -90,3 +90,14 @@ public class TokensClient
         return await _tokenManager.RefreshAsync(cancellationToken).ConfigureAwait(false);
     }
 }
+
+/// <summary>A token issued for the current tenant.</summary>
+public class StoredTokenResponse
+{
+    public string Id { get; set; } = string.Empty;
+    public string TokenType { get; set; } = string.Empty;
+    public string? ClientId { get; set; }
+    public string? UserId { get; set; }
+    public DateTime CreatedAt { get; set; }
+    public DateTime ExpiresAt { get; set; }
+}

@@ -159,3 +159,34 @@ public class UpdateUserRequest
     /// </summary>
     public Dictionary<string, object?>? CustomFields { get; set; }
 }
+
+/// <summary>
+/// Request to create a user.
+/// </summary>
+public class CreateUserRequest
+{
+    public string Email { get; set; } = string.Empty;
+    public string? DisplayName { get; set; }
+    public string? PhoneNumber { get; set; }
+    public string? TenantId { get; set; }
+
+    /// <summary>
+    /// Initial password; a user created without one signs in passwordless.
+    /// </summary>
+    public string? Password { get; set; }
+}
+
+/// <summary>
+/// A user's profile.
+/// </summary>
+public class UserProfileResponse
+{
+    public string Id { get; set; } = string.Empty;
+    public string Email { get; set; } = string.Empty;
+    public string? DisplayName { get; set; }
+    public string? PhoneNumber { get; set; }
+    public string? TenantId { get; set; }
+    public string Status { get; set; } = string.Empty;
+    public Dictionary<string, object?>? CustomFields { get; set; }
+    public DateTime CreatedAt { get; set; }
+}

@@ -111,3 +111,41 @@ public class WebhooksClient
         return delivery;
     }
 }
+
+/// <summary>
+/// Request to create a webhook subscription.
+/// </summary>
+public class CreateWebhookSubscriptionRequest
+{
+    public string TenantId { get; set; } = string.Empty;
+    public string Url { get; set; } = string.Empty;
+    public List<string> Events { get; set; } = new();
+    public string? Secret { get; set; }
+}
+
+/// <summary>
+/// A webhook subscription.
+/// </summary>
+public class WebhookSubscriptionResponse
+{
+    public string Id { get; set; } = string.Empty;
+    public string TenantId { get; set; } = string.Empty;
+    public string Url { get; set; } = string.Empty;
+    public List<string> Events { get; set; } = new();
+    public bool Active { get; set; }
+    public DateTime CreatedAt { get; set; }
+}
+
+/// <summary>
+/// One delivery of an event to a webhook subscription.
+/// </summary>
+public class WebhookDeliveryResponse
+{
+    public string Id { get; set; } = string.Empty;
+    public string SubscriptionId { get; set; } = string.Empty;
+    public string EventType { get; set; } = string.Empty;
+    public string Status { get; set; } = string.Empty;
+    public int? ResponseStatusCode { get; set; }
+    public int Attempts { get; set; }
+    public DateTime CreatedAt { get; set; }
+}
