@@ -14,11 +14,16 @@ public class RetryHandler : DelegatingHandler
     public const string IdempotencyKeyHeader = "Idempotency-Key";
 
     private readonly RetryPolicyOptions _options;
+    private readonly OriginClientOptions? _clientOptions;
     private readonly AsyncRetryPolicy<HttpResponseMessage> _retryPolicy;
 
-    public RetryHandler(HttpMessageHandler? innerHandler = null, RetryPolicyOptions? options = null) : base(innerHandler ?? new HttpClientHandler())
+    /// <summary>
+    /// The client options, when given, handle a 401 for requests that carry no options of their own.
+    /// </summary>
+    public RetryHandler(HttpMessageHandler? innerHandler = null, RetryPolicyOptions? options = null, OriginClientOptions? clientOptions = null) : base(innerHandler ?? new HttpClientHandler())
     {
         _options = options ?? RetryPolicyOptions.Default;
+        _clientOptions = clientOptions;
         _retryPolicy = BuildRetryPolicy();
     }
 
@@ -146,13 +151,14 @@ public class RetryHandler : DelegatingHandler
             // chance to refresh.
             if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && attempt == 1)
             {
-                var options = GetOptions(request);
+                var options = GetOptions(request) ?? _clientOptions;
                 if (options != null)
                 {
                     var handled = await options.RaiseUnauthorizedAsync(new UnauthorizedContext
                     {
                         Request = request,
                         Response = response,
+                        AccessToken = GetAccessToken(request),
                     });
 
                     if (handled)

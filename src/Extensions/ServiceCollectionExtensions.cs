@@ -64,7 +64,9 @@ public static class ServiceCollectionExtensions
                 client.DefaultRequestHeaders.Add("X-Skip-Ssl-Validation", "1");
             }
         })
-        .AddHttpMessageHandler(_ => new RetryHandler(new HttpClientHandler(), BuildRetryOptions(options)));
+        // The RetryHandler is the primary handler: it holds its own HttpClientHandler, which a
+        // handler added with AddHttpMessageHandler must not.
+        .ConfigurePrimaryHttpMessageHandler(_ => new RetryHandler(new HttpClientHandler(), BuildRetryOptions(options), options));
 
         // Register Origin client
         services.AddSingleton(options);
