@@ -180,6 +180,13 @@ namespace Origin.Client.Authentication
             catch (Core.Exceptions.ErrorApiException ex) when (ex.StatusCode == HttpStatusCode.Unauthorized)
             {
                 // 401 Unauthorized - our token was rejected
+                // A rejected token is stale whatever its expiry says; without this, the refresh
+                // below would take it as still valid and skip the refresh.
+                if (_accessToken == token)
+                {
+                    _expiresAt = DateTimeOffset.MinValue;
+                }
+
                 // Try to refresh and retry once
                 var refreshed = await this.RefreshAsync(cancellationToken).ConfigureAwait(false);
 
