@@ -22,8 +22,8 @@ public class TokenResponse
 public class IntrospectionResponse
 {
     public bool Active { get; set; }
-    public string? Sub { get; set; }
+    public string? Subject { get; set; }
     public string? ClientId { get; set; }
     public string? Scope { get; set; }
-    public long? Exp { get; set; }
+    public DateTime? ExpiresAt { get; set; }
 }

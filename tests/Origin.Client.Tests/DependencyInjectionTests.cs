@@ -1,19 +1,20 @@
 using System.Net.Http.Headers;
-using Origin.Client.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Origin.Client.Extensions;
 
 namespace Origin.Client.Tests;
 
 public class DependencyInjectionTests
 {
     [Fact]
-    public async Task AddOriginClient_GivesAClientWhoseCallsReachTheServer()
+    public async Task AddOriginAuth_GivesAClientWhoseCallsReachTheServer()
     {
-        var origin = TestServer.NewOrigin();
+        var services = new ServiceCollection();
+        services.AddOriginAuth(TestServer.BaseUrl, TestServer.ClientId, TestServer.ClientSecret);
+        var origin = services.BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<OriginClient>();
 
-        var status = await origin.Health.GetStatusAsync();
-
-        Assert.Equal("healthy", status.Status);
-        Assert.Contains("users", status.Components.Keys);
+        Assert.True(await origin.Health.PingAsync());
+        Assert.Equal(TestServer.ClientId, origin.Options.ClientId);
     }
 
     [Fact]

@@ -1,7 +1,57 @@
+using System.Net;
+
 namespace Origin.Client.Tests;
 
 public class RetryHandlerTests
 {
+    private static readonly RetryPolicyOptions Fast = new() { MaxRetries = 2, BaseDelaySeconds = 0.01, MaxDelaySeconds = 0.05, JitterFactor = 0 };
+
+    /// <summary>A server of the test's own that answers with the given statuses, then 200.</summary>
+    private sealed class ScriptedServer(params HttpStatusCode[] statuses) : HttpMessageHandler
+    {
+        public int Calls { get; private set; }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var status = Calls < statuses.Length ? statuses[Calls] : HttpStatusCode.OK;
+            Calls++;
+            return Task.FromResult(new HttpResponseMessage(status));
+        }
+    }
+
+    [Theory]
+    [InlineData(HttpStatusCode.TooManyRequests, 3)]
+    [InlineData(HttpStatusCode.ServiceUnavailable, 3)]
+    [InlineData(HttpStatusCode.GatewayTimeout, 3)]
+    [InlineData(HttpStatusCode.InternalServerError, 1)]
+    public async Task TransientStatuses_AreRetriedUpToMaxRetries_OtherFailuresReturnAtOnce(HttpStatusCode status, int expectedCalls)
+    {
+        var server = new ScriptedServer(status, status, status, status);
+        using var http = new HttpClient(new RetryHandler(server, Fast));
+
+        var response = await http.GetAsync("http://origin.test/v1/users/me");
+
+        Assert.Equal(status, response.StatusCode);
+        Assert.Equal(expectedCalls, server.Calls);
+    }
+
+    [Fact]
+    public async Task Post_IsSentOnce_UnlessItCarriesAnIdempotencyKey()
+    {
+        var once = new ScriptedServer(HttpStatusCode.ServiceUnavailable);
+        var keyed = new ScriptedServer(HttpStatusCode.ServiceUnavailable);
+        using var plain = new HttpClient(new RetryHandler(once, Fast));
+        using var idempotent = new HttpClient(new RetryHandler(keyed, Fast));
+        var request = new HttpRequestMessage(HttpMethod.Post, "http://origin.test/v1/users") { Content = new StringContent("{}") };
+        request.Headers.Add(RetryHandler.IdempotencyKeyHeader, "key-1");
+
+        var first = await plain.PostAsync("http://origin.test/v1/users", new StringContent("{}"));
+        var second = await idempotent.SendAsync(request);
+
+        Assert.Equal((HttpStatusCode.ServiceUnavailable, 1), (first.StatusCode, once.Calls));
+        Assert.Equal((HttpStatusCode.OK, 2), (second.StatusCode, keyed.Calls));
+    }
+
     [Fact]
     public void ComputeDelay_GrowsExponentially_AndIsCappedAtMaxDelay()
     {
