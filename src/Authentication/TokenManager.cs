@@ -184,7 +184,7 @@ namespace Origin.Client.Authentication
                 // below would take it as still valid and skip the refresh.
                 if (_accessToken == token)
                 {
-                    _expiresAt = DateTimeOffset.MinValue;
+                    _expiresAt = DateTimeOffset.UtcNow;
                 }
 
                 // Try to refresh and retry once
