@@ -14,8 +14,6 @@ namespace Origin.Client.Tests;
 /// <summary>The sub-clients of an OriginClient resolved from AddOriginClient, against the stand-in.</summary>
 public class PlatformTests
 {
-    private static string NewTenantId() => "t-" + Guid.NewGuid().ToString("N");
-
     [Fact]
     public async Task Health_ReportsTheServersStatus_AndPingIsFalseWhenItCannotBeReached()
     {

@@ -7,8 +7,6 @@ namespace Origin.Client.Tests;
 
 public class PushNotificationTests
 {
-    private static string NewTenantId() => "t-" + Guid.NewGuid().ToString("N");
-
     [Fact]
     public async Task Configuration_CreateGetUpdateTestDelete()
     {

@@ -6,19 +6,6 @@ public class RetryHandlerTests
 {
     private static readonly RetryPolicyOptions Fast = new() { MaxRetries = 2, BaseDelaySeconds = 0.01, MaxDelaySeconds = 0.05, JitterFactor = 0 };
 
-    /// <summary>A server of the test's own that answers with the given statuses, then 200.</summary>
-    private sealed class ScriptedServer(params HttpStatusCode[] statuses) : HttpMessageHandler
-    {
-        public int Calls { get; private set; }
-
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            var status = Calls < statuses.Length ? statuses[Calls] : HttpStatusCode.OK;
-            Calls++;
-            return Task.FromResult(new HttpResponseMessage(status));
-        }
-    }
-
     [Theory]
     [InlineData(HttpStatusCode.TooManyRequests, 3)]
     [InlineData(HttpStatusCode.ServiceUnavailable, 3)]

@@ -1,4 +1,3 @@
-using System.Net.Http.Json;
 using System.Security.Cryptography;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
@@ -14,18 +13,6 @@ namespace Origin.Client.Tests;
 /// <summary>Rules that refuse a call before any request is sent, and the client assertion's signature.</summary>
 public class SecurityTests
 {
-    /// <summary>A server of the test's own that counts what reaches it.</summary>
-    private sealed class CountingServer : HttpMessageHandler
-    {
-        public int Requests { get; private set; }
-
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            Requests++;
-            return Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = JsonContent.Create(new { }) });
-        }
-    }
-
     [Fact]
     public void TenantContext_SetScope_ChecksTheTenantId_AndReportsTheChange()
     {
@@ -46,7 +33,7 @@ public class SecurityTests
     [Fact]
     public async Task Tenants_RefuseAnInsufficientScope_WithoutSendingARequest()
     {
-        var server = new CountingServer();
+        var server = new ScriptedServer();
         using var origin = new OriginClient(new HttpClient(server), new OriginClientOptions { BaseUrl = "http://origin.test" });
         origin.Options.TenantContext.SetScope(TenantScope.TenantOperator, "t-1");
 
@@ -54,13 +41,13 @@ public class SecurityTests
         await origin.Tenants.UpdateSettingsAsync("t-1", new UpdateTenantSettingsRequest());
 
         Assert.Equal(("tenants.create", TenantScope.TenantOperator, TenantScope.PlatformOperator), (refused.Operation, refused.CurrentScope, refused.RequiredScope));
-        Assert.Equal(1, server.Requests);
+        Assert.Equal(1, server.Calls);
     }
 
     [Fact]
     public async Task Calls_WithoutWhatTheyNeed_AreRefusedBeforeAnyRequest()
     {
-        var server = new CountingServer();
+        var server = new ScriptedServer();
         using var origin = new OriginClient(new HttpClient(server), new OriginClientOptions { BaseUrl = "http://origin.test", ClientId = "", PermissionsToken = " " });
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => origin.Permissions.ListUserPermissionsAsync("usr-1"));
@@ -70,7 +57,7 @@ public class SecurityTests
         Assert.Throws<InvalidOperationException>(() => origin.Tokens.StoreAsync(new AccessTokenResponse { AccessToken = "a" }));
         await Assert.ThrowsAsync<InvalidOperationException>(() => origin.Tokens.RefreshAsync());
 
-        Assert.Equal(0, server.Requests);
+        Assert.Equal(0, server.Calls);
     }
 
     [Fact]
