@@ -86,10 +86,10 @@ public class BillingClient
         // values of zero or less pass through unchanged.
         var queryParams = $"tenantId={Uri.EscapeDataString(tenantId)}&page={page}&pageSize={Math.Min(pageSize, 100)}";
         // The round-trip format keeps the DateTime Kind: a UTC value ends in "Z", a Local value
-        // carries an offset, and an Unspecified value has neither. Values are not escaped, so a
-        // "+" in an offset reaches the query string as is.
-        if (from.HasValue) queryParams += $"&from={from.Value:o}";
-        if (to.HasValue) queryParams += $"&to={to.Value:o}";
+        // carries an offset, and an Unspecified value has neither. Values are escaped, so a "+"
+        // in an offset reaches the server as "+" and not as a space.
+        if (from.HasValue) queryParams += $"&from={Uri.EscapeDataString(from.Value.ToString("o"))}";
+        if (to.HasValue) queryParams += $"&to={Uri.EscapeDataString(to.Value.ToString("o"))}";
 
         var response = await _http.GetAsync($"{_options.BaseUrl.TrimEnd('/')}/v1/billing/invoices?{queryParams}",
             cancellationToken);

@@ -192,6 +192,7 @@ public class PlatformTests
         var changed = await origin.Billing.ChangePlanAsync(tenant.Id, "pro");
         var invoices = await origin.Billing.ListInvoicesAsync(tenant.Id, from: DateTime.UtcNow.AddMinutes(-1));
         var invoice = await origin.Billing.GetInvoiceAsync(invoices!.Items.Single().Id);
+        var future = await origin.Billing.ListInvoicesAsync(tenant.Id, from: DateTime.Now.AddMinutes(5));
         await origin.Billing.CancelSubscriptionAsync(tenant.Id);
         var cancelled = await origin.Billing.GetSubscriptionAsync(tenant.Id);
 
@@ -199,6 +200,7 @@ public class PlatformTests
         Assert.Equal(("free", "pro"), (initial!.PlanId, changed!.PlanId));
         Assert.Equal((pro!.PriceUsd, "open"), (invoice!.TotalUsd, invoice.Status));
         Assert.Equal("Pro plan", Assert.Single(invoice.LineItems).Description);
+        Assert.Empty(future!.Items);
         Assert.Equal("cancelled", cancelled!.Status);
     }
 
