@@ -32,7 +32,7 @@ public sealed partial class OriginStandIn
         app.MapGet("/realms/origin/.well-known/openid-configuration", (HttpRequest request) =>
         {
             var root = Issuer(request);
-            return Json(new
+            return SnakeJson(new
             {
                 Issuer = root + "realms/origin",
                 AuthorizationEndpoint = root + "authorize",
