@@ -104,6 +104,9 @@ public class RetryHandler : DelegatingHandler
             ? outcome.Exception.GetType().Name
             : $"HTTP {(int)(outcome.Result?.StatusCode ?? System.Net.HttpStatusCode.ServiceUnavailable)}";
 
+        // The response being retried is discarded, so it is released here.
+        outcome.Result?.Dispose();
+
         context.TryGetValue("RequestUrl", out var urlObj);
         string url = urlObj as string ?? "unknown";
 
@@ -163,9 +166,10 @@ public class RetryHandler : DelegatingHandler
 
                     if (handled)
                     {
-                        // The rejected response is released before the request is sent again, and
-                        // only the second response is returned.
+                        // The rejected response is released before a fresh copy of the request is
+                        // sent, and only the second response is returned.
                         response.Dispose();
+                        request = CloneRequest(request);
                         response = await base.SendAsync(request, ct);
                     }
                 }
@@ -205,10 +209,17 @@ public class RetryHandler : DelegatingHandler
             return clone;
         }
 
-        return new HttpRequestMessage(request.Method, request.RequestUri)
+        var bodiless = new HttpRequestMessage(request.Method, request.RequestUri)
         {
             Version = request.Version,
         };
+
+        foreach (var (key, values) in request.Headers)
+        {
+            bodiless.Headers.TryAddWithoutValidation(key, values);
+        }
+
+        return bodiless;
     }
 
     private static string? GetAccessToken(HttpRequestMessage request)

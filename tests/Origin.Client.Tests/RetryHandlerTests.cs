@@ -15,11 +15,13 @@ public class RetryHandlerTests
     {
         var server = new ScriptedServer(status, status, status, status);
         using var http = new HttpClient(new RetryHandler(server, Fast));
+        http.DefaultRequestHeaders.Authorization = new("Bearer", "token-1");
 
         var response = await http.GetAsync("http://origin.test/v1/users/me");
 
         Assert.Equal(status, response.StatusCode);
         Assert.Equal(expectedCalls, server.Calls);
+        Assert.Equal("token-1", server.Authorization);
     }
 
     [Fact]
