@@ -42,7 +42,7 @@ public class RetryPolicyOptions
         BaseDelaySeconds = 1.0,
         MaxDelaySeconds = 32.0,
         JitterFactor = 1.0,
-        Random = new Random(),
+        Random = Random.Shared,
     };
 
     /// <summary>

@@ -92,7 +92,7 @@ public static class ServiceCollectionExtensions
             BaseDelaySeconds = 1.0,
             MaxDelaySeconds = 32.0,
             JitterFactor = 1.0,
-            Random = new Random()
+            Random = Random.Shared
         };
     }
 }
