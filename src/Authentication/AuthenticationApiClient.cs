@@ -251,15 +251,11 @@ namespace Origin.Client.Authentication
         }
 
         private async Task<T> TokenAsync<T>(IClientAuthentication client, string grantType, CancellationToken cancellationToken, params (string Name, string? Value)[] fields)
+            where T : AccessTokenResponse
         {
             var response = await PostFormAsync<T>("oauth/token", client, cancellationToken, fields.Prepend(("grant_type", grantType)).ToArray())
                 .ConfigureAwait(false);
-            var idToken = response switch
-            {
-                AccessTokenResponse tokens => tokens.IdToken,
-                MfaTokenResponseBase tokens => tokens.IdToken,
-                _ => null,
-            };
+            var idToken = response.IdToken;
             if (!string.IsNullOrEmpty(idToken))
             {
                 var requirements = new IdTokenRequirements(JwtSignatureAlgorithm.RS256, Issuer, client.ClientId, IdTokenLeeway, null, null);

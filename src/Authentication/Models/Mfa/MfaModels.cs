@@ -93,22 +93,8 @@ namespace Origin.Client.Authentication.Models.Mfa
     }
 
     /// <summary>Tokens issued by an MFA grant.</summary>
-    public abstract class MfaTokenResponseBase
+    public abstract class MfaTokenResponseBase : AccessTokenResponse
     {
-        [JsonProperty("access_token")]
-        public string AccessToken { get; set; } = string.Empty;
-
-        [JsonProperty("refresh_token")]
-        public string? RefreshToken { get; set; }
-
-        [JsonProperty("id_token")]
-        public string? IdToken { get; set; }
-
-        [JsonProperty("token_type")]
-        public string? TokenType { get; set; }
-
-        [JsonProperty("expires_in")]
-        public int ExpiresIn { get; set; }
     }
 
     public class MfaOobTokenResponse : MfaTokenResponseBase
