@@ -79,9 +79,11 @@ namespace Origin.Client.Authentication
             // Need to refresh the token
             await this.RefreshAsync(cancellationToken).ConfigureAwait(false);
 
-            // The result of RefreshAsync is not checked here. This line throws only when no access
-            // token is held at all.
-            return _accessToken ?? throw new InvalidOperationException("Failed to obtain access token");
+            // A failed refresh leaves the held token, which is returned only while it has not
+            // expired. This line throws when no access token is held at all, or it has expired.
+            return _accessToken != null && DateTimeOffset.UtcNow < _expiresAt
+                ? _accessToken
+                : throw new InvalidOperationException("Failed to obtain access token");
         }
 
         /// <summary>
@@ -112,13 +114,15 @@ namespace Origin.Client.Authentication
 
             // WaitAsync sits outside the try. A cancellation here throws instead of returning
             // false, and Release is never called for a lock that was not acquired.
+            var tokenToRefresh = _accessToken;
             await _refreshLock.WaitAsync(cancellationToken).ConfigureAwait(false);
             // Any exception from GetTokenAsync, including cancellation, is caught below and
             // reported as false. In that case the stored tokens are left unchanged.
             try
             {
-                // Double-check if another thread already refreshed
-                if (!string.IsNullOrEmpty(_accessToken) && DateTimeOffset.UtcNow < _expiresAt.AddMinutes(-1))
+                // Double-check if another thread already refreshed while this one waited; the token
+                // held before is refreshed even when its expiry is far, as the server may reject it.
+                if (!string.IsNullOrEmpty(_accessToken) && _accessToken != tokenToRefresh && DateTimeOffset.UtcNow < _expiresAt.AddMinutes(-1))
                 {
                     return true;
                 }
@@ -180,13 +184,6 @@ namespace Origin.Client.Authentication
             catch (Core.Exceptions.ErrorApiException ex) when (ex.StatusCode == HttpStatusCode.Unauthorized)
             {
                 // 401 Unauthorized - our token was rejected
-                // A rejected token is stale whatever its expiry says; without this, the refresh
-                // below would take it as still valid and skip the refresh.
-                if (_accessToken == token)
-                {
-                    _expiresAt = DateTimeOffset.UtcNow;
-                }
-
                 // Try to refresh and retry once
                 var refreshed = await this.RefreshAsync(cancellationToken).ConfigureAwait(false);
 

@@ -233,7 +233,7 @@ public class PlatformTests
         await origin.Tokens.RevokeAsync(refresh.Id);
         var remaining = await origin.Tokens.GetAllAsync();
         var second = await origin.Auth.LoginAsync(new LoginRequest { Email = email, Password = Password, ClientId = ClientId });
-        origin.Tokens.StoreAsync(new AccessTokenResponse { AccessToken = second.AccessToken!, RefreshToken = second.RefreshToken, ExpiresIn = 30 });
+        origin.Tokens.StoreAsync(new AccessTokenResponse { AccessToken = second.AccessToken!, RefreshToken = second.RefreshToken, ExpiresIn = 3600 });
         var refreshed = await origin.Tokens.RefreshAsync();
         using var api = NewApi();
         var usedRefreshToken = await api.IntrospectAsync(second.RefreshToken!, ClientId, ClientSecret);
