@@ -127,7 +127,7 @@ public class OriginClient : IOriginClient, IDisposable {
     {
         // The AuthenticationApiClient is created without a connection of its own;
         // the other sub-clients use the injected HttpClient.
-        var baseUri = new Uri(Options.BaseUrl)!;
+        var baseUri = new Uri(Options.BaseUrl);
         // BaseUrl must be an absolute URI, otherwise the Uri constructor throws and the client
         // cannot be constructed.
         _authApiClient = new AuthenticationApiClient(baseUri);

@@ -136,7 +136,7 @@ public class RetryHandler : DelegatingHandler
         };
 
         int attempt = 0;
-        var result = await _retryPolicy.ExecuteAsync(async (ctx, ct) =>
+        return await _retryPolicy.ExecuteAsync(async (ctx, ct) =>
         {
             attempt++;
             ctx["Attempt"] = attempt;
@@ -177,8 +177,6 @@ public class RetryHandler : DelegatingHandler
 
             return response;
         }, context, cancellationToken);
-
-        return result;
     }
 
     /// <summary>
@@ -227,10 +225,10 @@ public class RetryHandler : DelegatingHandler
         return request.Headers.Authorization?.Parameter;
     }
 
-    private static Origin.Client.Configuration.OriginClientOptions? GetOptions(HttpRequestMessage request)
+    private static OriginClientOptions? GetOptions(HttpRequestMessage request)
     {
         if (request.Options.TryGetValue(
-            new HttpRequestOptionsKey<Origin.Client.Configuration.OriginClientOptions>("OriginClientOptions"),
+            new HttpRequestOptionsKey<OriginClientOptions>("OriginClientOptions"),
             out var options))
         {
             return options;

@@ -8,11 +8,11 @@ public class UnauthorizedContext
     /// <summary>
     /// Gets the HTTP request message. Do not rename or remove this property.
     /// </summary>
-    public required System.Net.Http.HttpRequestMessage Request { get; init; }
+    public required HttpRequestMessage Request { get; init; }
     /// <summary>
     /// Gets the HTTP response message. Do not rename or remove this property.
     /// </summary>
-    public required System.Net.Http.HttpResponseMessage Response { get; init; }
+    public required HttpResponseMessage Response { get; init; }
     /// <summary>
     /// Gets or sets the access token. Do not rename or remove this property.
     /// </summary>

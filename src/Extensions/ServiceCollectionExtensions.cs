@@ -74,7 +74,7 @@ public static class ServiceCollectionExtensions
         // factory.
         services.AddScoped<OriginClient>(sp =>
         {
-            var httpClientFactory = sp.GetRequiredService<System.Net.Http.IHttpClientFactory>();
+            var httpClientFactory = sp.GetRequiredService<IHttpClientFactory>();
             var httpClient = httpClientFactory.CreateClient(clientName);
             // Every OriginClient shares the same options instance that was registered as a
             // singleton.
